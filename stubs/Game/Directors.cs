@@ -220,7 +220,7 @@ public static class SemiFunc
 
     public static void UIBigMessage(string message, string emoji, float size, Color colorMain, Color colorFlash)
     {
-        System.Console.WriteLine("[big message] " + message);
+        System.Console.WriteLine("[big message] " + message + " (at " + Time.time.ToString("0.0") + " s)");
     }
 
     public static void UIFocusText(string message, Color colorMain, Color colorFlash, float time)

@@ -1,10 +1,14 @@
 /*
  * Stand-in for the game's level assets and its run: Level and the presets it points to, and
  * RunManager, which picks the next run level, counts completed ones and loads a level as a new
- * scene whose objects it makes afresh (LevelScene).
+ * scene whose objects it makes afresh (LevelScene). In a room the master's level change reaches
+ * the others, who load the same level.
  */
 using System.Collections.Generic;
 using System.Linq;
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -66,6 +70,8 @@ public class RunManager : MonoBehaviour
 
     public static RunManager instance;
 
+    private const byte LevelEventCode = 1;
+
     public List<Level> levels = new List<Level>();
     public Level levelCurrent;
     public int levelsCompleted;
@@ -77,6 +83,24 @@ public class RunManager : MonoBehaviour
         instance = this;
         DontDestroyOnLoad(gameObject);
         LoadingUI.Create();
+        PhotonNetwork.NetworkingClient.EventReceived += OnEvent;
+    }
+
+    private void OnDestroy()
+    {
+        PhotonNetwork.NetworkingClient.EventReceived -= OnEvent;
+    }
+
+    /// <summary>
+    /// A member follows the master's level change unless it has already made that load.
+    /// </summary>
+    private void OnEvent(EventData ev)
+    {
+        if (ev.Code == LevelEventCode && ev.CustomData is object[] data && (int)data[1] > SceneManager.GetActiveScene().handle)
+        {
+            levelCurrent = levels.First(l => l.name == (string)data[0]);
+            ChangeLevel(false, false);
+        }
     }
 
     /// <summary>
@@ -103,9 +127,14 @@ public class RunManager : MonoBehaviour
             levelsCompleted++;
             SetRunLevel();
         }
-        System.Console.WriteLine("[game] loading level " + levelCurrent.name);
+        System.Console.WriteLine("[game] loading level " + levelCurrent.name + " at " + Time.time.ToString("0.0") + " s");
         SceneManager.LoadScene(levelCurrent.name);
         LoadingUI.instance.StartLoading();
         LevelScene.Build();
+        if (PhotonNetwork.IsMasterClient)
+        {
+            object[] load = { levelCurrent.name, SceneManager.GetActiveScene().handle };
+            PhotonNetwork.RaiseEvent(LevelEventCode, load, new RaiseEventOptions { Receivers = ReceiverGroup.Others }, SendOptions.SendReliable);
+        }
     }
 }

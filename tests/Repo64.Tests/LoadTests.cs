@@ -29,6 +29,7 @@ namespace Repo64.Tests
             Assert.Contains(Repo64Plugin.PluginGuid, Harmony.GetPatchInfo(AccessTools.Method(typeof(RunManager), "SetRunLevel")).Owners);
             Assert.Contains(Repo64Plugin.PluginGuid, Harmony.GetPatchInfo(AccessTools.Method(typeof(LoadingUI), "PlayCrash")).Owners);
             Assert.NotNull(Engine.Objects<Repo64Runtime>().SingleOrDefault());
+            Assert.Equal(8, Engine.Objects<AudioClip>().Count(clip => clip.name.StartsWith("Repo64") && clip.samples > 0));
             Assert.Contains("Alranix REPO 64 v1.0.0 loaded. Level registered: Level - Alranix Hub World", Host.Output.ToString());
         }
 

@@ -21,6 +21,7 @@ namespace Repo64.Tests
             Host.StandBefore(1);
 
             Assert.Equal("VOTES: 1", Host.VoteLabel(1));
+            Assert.True(CameraPosition.instance.OverridePositionTimer > 0f && PlayerController.instance.InputDisableTimer > 0f);
             string output = Host.Output.ToString();
             Assert.Contains("[sound] Repo64Whoosh", output);
             Assert.Contains("[sound] Repo64Fanfare", output);
