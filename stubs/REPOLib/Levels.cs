@@ -15,7 +15,7 @@ namespace REPOLib.Modules
         {
             if (_harmony == null)
             {
-                // Like the real library, it hooks the game: every RunManager that wakes gets the registered levels.
+                // It hooks the game with Harmony: every RunManager that wakes gets the registered levels.
                 _harmony = new Harmony("REPOLib");
                 _harmony.Patch(AccessTools.Method(typeof(RunManager), "Awake"),
                     postfix: new HarmonyMethod(typeof(Levels), nameof(RunManagerAwakePostfix)));

@@ -260,7 +260,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random _rng = new System.Random(1);
+        // As in Unity, the state starts from a different seed each run until InitState is called.
+        private static System.Random _rng = new System.Random();
 
         public static void InitState(int seed) => _rng = new System.Random(seed);
 

@@ -30,11 +30,15 @@ namespace Repo64.Tests
             Assert.False(overlay.gameObject.activeSelf);
             Assert.DoesNotContain("[sound] loading screen", Host.Output.ToString());
 
+            run.levelCurrent = LevelGenerator.Instance.Level;
+            run.ChangeLevel(false, false, RunManager.ChangeLevelType.Normal);
+            Assert.True(Host.RunUntil(() => overlay.gameObject.activeSelf));
             run.levelCurrent = run.levels[1];
             run.ChangeLevel(false, false, RunManager.ChangeLevelType.Normal);
+            Assert.True(Host.RunUntil(() => ui.levelNameText.text == "Manor"));
+            Assert.False(overlay.gameObject.activeSelf);
             Assert.True(Host.RunUntil(() => LevelGenerator.Instance.Generated));
             Host.Run(0.5f);
-            Assert.False(overlay.gameObject.activeSelf);
             Assert.Contains("[sound] loading screen crash", Host.Output.ToString());
         }
     }
