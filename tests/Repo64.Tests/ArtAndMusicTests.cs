@@ -16,8 +16,10 @@ namespace Repo64.Tests
             string image = Path.Combine(Host.PluginDir, "repo64_painting_2.png");
             string unreadable = Path.Combine(Host.PluginDir, "repo64_painting_1.jpg");
             string music = Path.Combine(Host.PluginDir, "repo64_hub.ogg");
+            string broken = Path.Combine(Host.PluginDir, "repo64_cutscene.ogg");
             File.Copy(Path.Combine(Host.PluginDir, "Data", "painting.png"), image, true);
             File.WriteAllText(unreadable, "not an image");
+            File.WriteAllText(broken, "not a song");
             File.Copy(Path.Combine(Host.PluginDir, "Data", "hub.ogg"), music, true);
             try
             {
@@ -29,6 +31,7 @@ namespace Repo64.Tests
                 string output = Host.Output.ToString();
                 Assert.Contains("Repo64 loaded music: repo64_hub.ogg", output);
                 Assert.Contains("Repo64 optional music not found: repo64_course.ogg", output);
+                Assert.Contains("[Warning:Alranix REPO 64] Repo64 failed to load music repo64_cutscene.ogg", output);
                 Assert.Contains("[sound] repo64_hub (volume 0.30, pitch 1.00, looped)", output);
 
                 Host.StandBefore(0);
@@ -41,6 +44,7 @@ namespace Repo64.Tests
                 File.Delete(image);
                 File.Delete(unreadable);
                 File.Delete(music);
+                File.Delete(broken);
             }
         }
 

@@ -36,7 +36,7 @@ namespace Repo64.Tests
         [Fact]
         public void ATieIsPickedAmongTheTied()
         {
-            RunManager run = Host.StartVote("[Hub]\nVoteSeconds = 10\n");
+            Host.StartVote("[Hub]\nVoteSeconds = 10\n");
             AddPlayers(2);
             Host.StandBefore(0);
             Repo64Runtime.Instance.ReceivePainting(new object[] { 0, 2, 2 });
@@ -59,7 +59,7 @@ namespace Repo64.Tests
         [Fact]
         public void ASecondVoteAddsNoCountAndTheTimerResolves()
         {
-            RunManager run = Host.StartVote("[Hub]\nVoteSeconds = 10\n");
+            Host.StartVote("[Hub]\nVoteSeconds = 10\n");
             AddPlayers(1);
             Host.StandBefore(2);
             Host.Run(2f);
