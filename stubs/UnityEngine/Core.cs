@@ -117,20 +117,18 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            T instance = (T)Activator.CreateInstance(typeof(T), true);
-            instance.name = "";
-            return instance;
+            return (T)Activator.CreateInstance(typeof(T), true);
         }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public readonly Type m_Type0;
+        public readonly Type RequiredType;
 
         public RequireComponent(Type requiredComponent)
         {
-            m_Type0 = requiredComponent;
+            RequiredType = requiredComponent;
         }
     }
 
@@ -205,9 +203,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
             {
-                if (GetComponent(require.m_Type0) == null)
+                if (GetComponent(require.RequiredType) == null)
                 {
-                    AddComponent(require.m_Type0);
+                    AddComponent(require.RequiredType);
                 }
             }
             Component component = (Component)Activator.CreateInstance(type, true);
