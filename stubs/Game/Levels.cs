@@ -112,6 +112,7 @@ public class RunManager : MonoBehaviour
         if (choices.Count > 0)
         {
             levelCurrent = choices[Random.Range(0, choices.Count)];
+            System.Console.WriteLine("[game] picked the next run level: " + levelCurrent.name);
         }
     }
 
