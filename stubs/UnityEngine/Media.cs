@@ -142,13 +142,6 @@ namespace UnityEngine
             Array.Copy(data, 0, _data, start, Math.Min(data.Length, _data.Length - start));
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            Array.Copy(_data, start, data, 0, Math.Min(data.Length, _data.Length - start));
-            return true;
-        }
     }
 
     public class AudioSource : Behaviour
