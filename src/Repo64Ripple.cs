@@ -105,5 +105,15 @@ namespace Alranix.REPO.Repo64
                 Destroy(gameObject);
             }
         }
+
+        // The rings' materials and their textures were made at runtime for this effect alone.
+        private void OnDestroy()
+        {
+            foreach (Material material in _materials)
+            {
+                Destroy(material.mainTexture);
+                Destroy(material);
+            }
+        }
     }
 }

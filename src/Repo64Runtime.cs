@@ -127,9 +127,9 @@ namespace Alranix.REPO.Repo64
                         new Color(0.95f, 0.9f, 0.5f), Color.white, 2.5f);
                 }
             }
+            _voteTimer -= dt;
             if (host)
             {
-                _voteTimer -= dt;
                 if (_voteTimer <= 0f)
                 {
                     ResolveVote();
