@@ -49,8 +49,8 @@ namespace Alranix.REPO.Repo64
         public static Level RegisterLevel()
         {
             Level level = ScriptableObject.CreateInstance<Level>();
-            level.name = "Level - Alranix Hub World";
-            level.NarrativeName = "Alranix Hub World";
+            level.name = Repo64Plugin.LevelName;
+            level.NarrativeName = Repo64Plugin.DisplayName;
 
             // One valuables preset whose every size list is empty, so the level offers no valuable
             // prefabs of any size; the lists are allocated rather than left null.

@@ -95,7 +95,7 @@ namespace Alranix.REPO.Repo64
         /// <summary>
         /// True while the overlay is showing or the mute window is open; otherwise it takes the
         /// level from LevelGenerator, falls back to RunManager's current level, and leaves the
-        /// decision to Repo64Plugin.IsGameLevel. Both singletons may be absent, leaving level null.
+        /// decision to Repo64Plugin.IsHubLevel. Both singletons may be absent, leaving level null.
         /// </summary>
         public static bool OwnsCurrentLoading()
         {
@@ -116,7 +116,7 @@ namespace Alranix.REPO.Repo64
                 level = RunManager.instance.levelCurrent;
             }
 
-            return Repo64Plugin.IsGameLevel(level);
+            return Repo64Plugin.IsHubLevel(level);
         }
 
         private void ShowInternal(LoadingUI ui)

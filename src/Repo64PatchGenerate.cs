@@ -15,7 +15,7 @@ internal static class Repo64PatchGenerate
 {
     private static bool Prefix(LevelGenerator __instance, ref IEnumerator __result)
     {
-        if (!Repo64Plugin.IsGameLevel(RunManager.instance ? RunManager.instance.levelCurrent : null))
+        if (!Repo64Plugin.IsHubLevel(RunManager.instance ? RunManager.instance.levelCurrent : null))
         {
             return true;
         }
@@ -29,7 +29,7 @@ internal static class Repo64PatchNavMeshCheck
 {
     private static bool Prefix(ref IEnumerator __result)
     {
-        if (!Repo64Plugin.IsGameLevel(RunManager.instance ? RunManager.instance.levelCurrent : null))
+        if (!Repo64Plugin.IsHubLevel(RunManager.instance ? RunManager.instance.levelCurrent : null))
         {
             return true;
         }
@@ -48,7 +48,7 @@ internal static class Repo64PatchEnvironmentSetup
             return true;
         }
         var level = LevelGenerator.Instance.Level;
-        if (!level || !Repo64Plugin.IsGameLevel(level))
+        if (!level || !Repo64Plugin.IsHubLevel(level))
         {
             return true;
         }

@@ -19,7 +19,7 @@ internal static class Repo64PatchLoadingUi
     {
         // The level comes from LevelGenerator, not RunManager, so a missing generator counts as
         // not the hub and the custom screen is hidden.
-        bool hubActive = Repo64Plugin.IsGameLevel(LevelGenerator.Instance ? LevelGenerator.Instance.Level : null);
+        bool hubActive = Repo64Plugin.IsHubLevel(LevelGenerator.Instance ? LevelGenerator.Instance.Level : null);
         if (!hubActive)
         {
             Repo64LoadingScreen.Hide(__instance);
@@ -37,7 +37,7 @@ internal static class Repo64PatchLoadingUi
         }
         if (__instance.levelNameText != null)
         {
-            __instance.levelNameText.text = "Alranix Hub World";
+            __instance.levelNameText.text = Repo64Plugin.DisplayName;
             __instance.levelNameText.color = new Color(0.95f, 0.9f, 0.7f);
             __instance.levelNameText.gameObject.SetActive(true);
             __instance.levelNameText.transform.SetAsLastSibling();

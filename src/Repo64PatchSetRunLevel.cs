@@ -12,7 +12,7 @@ internal static class Repo64PatchSetRunLevel
 {
     private static void Postfix(RunManager __instance)
     {
-        if (Repo64Plugin.Settings == null || Repo64Plugin.GameLevel == null)
+        if (Repo64Plugin.Settings == null || Repo64Plugin.HubLevel == null)
         {
             return;
         }
@@ -24,7 +24,7 @@ internal static class Repo64PatchSetRunLevel
         {
             return;
         }
-        if (__instance.levelCurrent == Repo64Plugin.GameLevel)
+        if (__instance.levelCurrent == Repo64Plugin.HubLevel)
         {
             return;
         }
@@ -32,7 +32,7 @@ internal static class Repo64PatchSetRunLevel
         // as chosen.
         if (__instance.levels != null && __instance.levels.Contains(__instance.levelCurrent))
         {
-            __instance.levelCurrent = Repo64Plugin.GameLevel;
+            __instance.levelCurrent = Repo64Plugin.HubLevel;
         }
     }
 }

@@ -38,7 +38,7 @@ public sealed class Repo64Plugin : BaseUnityPlugin
     internal static Repo64Plugin Instance { get; private set; }
     internal static ManualLogSource Log { get; private set; }
     internal static Repo64Settings Settings { get; private set; }
-    internal static Level GameLevel { get; private set; }
+    internal static Level HubLevel { get; private set; }
     internal static string PluginDirectory { get; private set; }
 
     private Harmony _harmony;
@@ -57,9 +57,9 @@ public sealed class Repo64Plugin : BaseUnityPlugin
         gameObject.hideFlags = HideFlags.HideAndDontSave;
         DontDestroyOnLoad(gameObject);
 
-        // The level is registered before patches are applied, so GameLevel is already set when the
+        // The level is registered before patches are applied, so HubLevel is already set when the
         // SetRunLevel postfix first compares against it.
-        GameLevel = Repo64LevelRegistry.RegisterLevel();
+        HubLevel = Repo64LevelRegistry.RegisterLevel();
         Repo64Audio.Initialize();
         _harmony = new Harmony(PluginGuid);
         _harmony.PatchAll(typeof(Repo64Plugin).Assembly);
@@ -74,7 +74,7 @@ public sealed class Repo64Plugin : BaseUnityPlugin
         RemovePhotonHook();
     }
 
-    internal static bool IsGameLevel(Level level)
+    internal static bool IsHubLevel(Level level)
     {
         // Matches by name rather than by reference, so any Level object carrying the registered
         // name counts as the hub.

@@ -65,7 +65,7 @@ namespace Alranix.REPO.Repo64
             {
                 return;
             }
-            if (!Repo64Plugin.IsGameLevel(RunManager.instance != null ? RunManager.instance.levelCurrent : null))
+            if (!Repo64Plugin.IsHubLevel(RunManager.instance != null ? RunManager.instance.levelCurrent : null))
             {
                 Deactivate();
                 return;
@@ -281,7 +281,7 @@ namespace Alranix.REPO.Repo64
             }
             foreach (Level level in RunManager.instance.levels)
             {
-                if (level == null || level == Repo64Plugin.GameLevel || _levels.Contains(level))
+                if (level == null || level == Repo64Plugin.HubLevel || _levels.Contains(level))
                 {
                     continue;
                 }

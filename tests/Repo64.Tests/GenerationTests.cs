@@ -54,7 +54,7 @@ namespace Repo64.Tests
 
             Host.Load("[Hub]\nHubTakeover = false\n");
             RunManager run = Host.StartRun();
-            run.levels.RemoveAll(Repo64Plugin.IsGameLevel);
+            run.levels.RemoveAll(Repo64Plugin.IsHubLevel);
             run.ChangeLevel(true, false, RunManager.ChangeLevelType.Normal);
             Assert.True(Host.RunUntil(() => LevelGenerator.Instance.Generated));
             Host.Run(1f);

@@ -20,7 +20,7 @@ namespace Repo64.Tests
             Host.Load($"[Debug]\nForceLevel = {forceLevel}\n[Hub]\nHubTakeover = {hubTakeover}\n");
             RunManager run = Host.StartRun();
             // The hub is a run level too; left out here, so the game's own pick is never the hub.
-            run.levels.RemoveAll(Repo64Plugin.IsGameLevel);
+            run.levels.RemoveAll(Repo64Plugin.IsHubLevel);
             Traverse.Create(run).Field("gameOver").SetValue(gameOver);
             if (outsideList)
             {
@@ -30,7 +30,7 @@ namespace Repo64.Tests
 
             run.SetRunLevel();
 
-            Assert.Equal(hub, Repo64Plugin.IsGameLevel(run.levelCurrent));
+            Assert.Equal(hub, Repo64Plugin.IsHubLevel(run.levelCurrent));
         }
     }
 }

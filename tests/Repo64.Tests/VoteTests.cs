@@ -27,7 +27,7 @@ namespace Repo64.Tests
             Assert.Contains("[sound] Repo64Fanfare", output);
             Assert.Contains("[big message] THE CREW CHOSE: MANOR", output);
             Host.Run(3f);
-            Assert.True(Repo64Plugin.IsGameLevel(run.levelCurrent));
+            Assert.True(Repo64Plugin.IsHubLevel(run.levelCurrent));
             Host.Run(0.5f);
             Assert.Same(manor, run.levelCurrent);
             Assert.Contains("[game] loading level Level - Manor", Host.Output.ToString());
