@@ -30,10 +30,10 @@ public sealed class Repo64Plugin : BaseUnityPlugin
     /// These are the custom Photon event codes. Dispatch ignores any other code that reaches the
     /// shared hook, so a new message type needs both a code here and a case there.
     /// </summary>
-    internal const byte PaintingEventCode = 180;
-    internal const byte ProgressEventCode = 181;
-    internal const byte ExitVoteEventCode = 182;
-    internal const byte CourseEventCode = 183;
+    internal const byte VoteEventCode = 180;
+    internal const byte TallyEventCode = 181;
+    internal const byte WinnerEventCode = 182;
+    internal const byte TallyRequestEventCode = 183;
 
     internal static Repo64Plugin Instance { get; private set; }
     internal static ManualLogSource Log { get; private set; }
@@ -139,17 +139,17 @@ public sealed class Repo64Plugin : BaseUnityPlugin
         }
         switch (code)
         {
-            case PaintingEventCode:
-                runtime.ReceivePainting(data);
+            case VoteEventCode:
+                runtime.ReceiveVote(data);
                 break;
-            case ExitVoteEventCode:
-                runtime.ReceiveExitVote(data);
+            case WinnerEventCode:
+                runtime.ReceiveWinner(data);
                 break;
-            case ProgressEventCode:
-                runtime.ReceiveProgress(data);
+            case TallyEventCode:
+                runtime.ReceiveTally(data);
                 break;
-            case CourseEventCode:
-                runtime.ReceiveCourse(data);
+            case TallyRequestEventCode:
+                runtime.ReceiveTallyRequest(data);
                 break;
         }
     }

@@ -387,7 +387,7 @@ namespace Alranix.REPO.Repo64
 
             if (!SemiFunc.IsMasterClientOrSingleplayer())
             {
-                Repo64Plugin.RaiseToOthers(183, new object[] { 0 }, true);
+                Repo64Plugin.RaiseToOthers(Repo64Plugin.TallyRequestEventCode, new object[] { 0 }, true);
             }
         }
 
@@ -417,7 +417,7 @@ namespace Alranix.REPO.Repo64
             }
             else
             {
-                Repo64Plugin.RaiseToOthers(180, new object[] { 0, levelIndex, LocalActor() }, true);
+                Repo64Plugin.RaiseToOthers(Repo64Plugin.VoteEventCode, new object[] { 0, levelIndex, LocalActor() }, true);
             }
         }
 
@@ -450,7 +450,7 @@ namespace Alranix.REPO.Repo64
             {
                 raise[i] = _voteCounts[i];
             }
-            Repo64Plugin.RaiseToOthers(181, raise, true);
+            Repo64Plugin.RaiseToOthers(Repo64Plugin.TallyEventCode, raise, true);
             ApplyTally(_voteCounts);
         }
 
@@ -490,7 +490,7 @@ namespace Alranix.REPO.Repo64
             }
             _resolved = true;
             int winner = PickWinner();
-            Repo64Plugin.RaiseToOthers(182, new object[] { winner }, true);
+            Repo64Plugin.RaiseToOthers(Repo64Plugin.WinnerEventCode, new object[] { winner }, true);
             ApplyResolve(winner);
         }
 
@@ -656,7 +656,7 @@ namespace Alranix.REPO.Repo64
 
         // ----- event receivers -----
 
-        internal void ReceivePainting(object[] data)
+        internal void ReceiveVote(object[] data)
         {
             if (data == null || data.Length < 3)
             {
@@ -672,16 +672,16 @@ namespace Alranix.REPO.Repo64
             }
         }
 
-        internal void ReceiveExitVote(object[] data)
+        internal void ReceiveWinner(object[] data)
         {
-            if (data == null || data.Length < 1 || !(data[0] is int number))
+            if (data == null || data.Length < 1 || !(data[0] is int winner))
             {
                 return;
             }
-            ApplyResolve(number);
+            ApplyResolve(winner);
         }
 
-        internal void ReceiveProgress(object[] data)
+        internal void ReceiveTally(object[] data)
         {
             if (data == null)
             {
@@ -696,7 +696,7 @@ namespace Alranix.REPO.Repo64
             ApplyTally(counts);
         }
 
-        internal void ReceiveCourse(object[] data)
+        internal void ReceiveTallyRequest(object[] data)
         {
             if (data == null || data.Length < 1 || !(data[0] is int sub))
             {

@@ -39,7 +39,7 @@ namespace Repo64.Tests
             Host.StartVote("[Hub]\nVoteSeconds = 10\n");
             AddPlayers(2);
             Host.StandBefore(0);
-            Repo64Runtime.Instance.ReceivePainting(new object[] { 0, 2, 2 });
+            Repo64Runtime.Instance.ReceiveVote(new object[] { 0, 2, 2 });
 
             int[] picks = Enumerable.Range(0, 30).Select(_ => Traverse.Create(Repo64Runtime.Instance).Method("PickWinner").GetValue<int>()).ToArray();
             Assert.Equal(new[] { 0, 2 }, picks.Distinct().OrderBy(i => i));
