@@ -324,13 +324,13 @@ namespace Alranix.REPO.Repo64
             for (int i = 0; i < count; i++)
             {
                 float t = i / (float)SampleRate;
-                // A is progress from 0 to 1 over the 0.8 s clip. The envelope sin(Aπ) starts and
-                // ends at zero and peaks at 0.4 s. Meanwhile the sweep's frequency term rises from
-                // 200 to 1100.
-                float A = t / 0.8f;
+                // progress runs from 0 to 1 over the 0.8 s clip. The envelope sin(progress·π) starts
+                // and ends at zero and peaks at 0.4 s. Meanwhile the sweep's frequency term rises
+                // from 200 to 1100.
+                float progress = t / 0.8f;
                 float noise = Random.value * 2f - 1f;
-                float sweep = Mathf.Sin(2f * Mathf.PI * (200f + 900f * A) * t);
-                float env = Mathf.Sin(A * Mathf.PI);
+                float sweep = Mathf.Sin(2f * Mathf.PI * (200f + 900f * progress) * t);
+                float env = Mathf.Sin(progress * Mathf.PI);
                 data[i] = Mathf.Clamp((noise * 0.4f + sweep * 0.3f) * env, -1f, 1f) * 0.6f;
             }
             return MakeClip("Repo64Whoosh", data);
@@ -347,14 +347,14 @@ namespace Alranix.REPO.Repo64
             for (int i = 0; i < count; i++)
             {
                 float t = i / (float)SampleRate;
-                float A = t / 1.4f;
-                float freq = 90f - 40f * A;
+                float progress = t / 1.4f;
+                float freq = 90f - 40f * progress;
                 phase += 2f * Mathf.PI * freq / SampleRate;
                 // phase × 1.5 adds a partial at 1.5 times the falling frequency. A fixed 61 Hz
                 // sine is mixed in on the next line.
                 float sample = Mathf.Sin(phase) + 0.4f * Mathf.Sin(phase * 1.5f);
                 float grind = Mathf.Sin(2f * Mathf.PI * 61f * t) * 0.3f;
-                float env = Mathf.Sin(A * Mathf.PI);
+                float env = Mathf.Sin(progress * Mathf.PI);
                 data[i] = Mathf.Clamp((sample * 0.4f + grind) * env, -1f, 1f) * 0.6f;
             }
             return MakeClip("Repo64Sting", data);

@@ -111,7 +111,7 @@ namespace Alranix.REPO.Repo64
             }
             // Unity's bool conversion also treats a destroyed Level as missing, so that case falls
             // through to RunManager too.
-            if (!(bool)level && RunManager.instance)
+            if (!level && RunManager.instance)
             {
                 level = RunManager.instance.levelCurrent;
             }
@@ -406,8 +406,6 @@ namespace Alranix.REPO.Repo64
             Texture2D texture = new Texture2D(size, size, TextureFormat.RGBA32, false);
             texture.wrapMode = TextureWrapMode.Clamp;
             texture.filterMode = FilterMode.Point;
-            Color clear = Color.clear;
-            Color white = Color.white;
             // A centre at 63.5 lies between the two middle pixels, so the ring is symmetric on an
             // even-sized texture.
             Vector2 center = new Vector2(size * 0.5f - 0.5f, size * 0.5f - 0.5f);
@@ -418,7 +416,7 @@ namespace Alranix.REPO.Repo64
                     float distance = Vector2.Distance(new Vector2(x, y), center);
                     bool ring = distance > 45f && distance < 52f;
                     bool segment = (x % 17) < 9 || (y % 19) < 11;
-                    texture.SetPixel(x, y, ring && segment ? white : clear);
+                    texture.SetPixel(x, y, ring && segment ? Color.white : Color.clear);
                 }
             }
             // Passing true uploads the pixels and drops the CPU copy, so the texture can no longer

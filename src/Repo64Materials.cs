@@ -387,8 +387,7 @@ internal static class Repo64Materials
                 // column starts a 2-pixel seam darkened to 60 percent.
                 float grain = Mathf.Sin(y * 0.35f + Noise(y / 8, x / 24) * 3f) * 0.12f;
                 float plank = (y % 42) < 2 ? 0.6f : 1f;
-                var color = Color.Lerp(shade, baseColor, 0.6f + grain) * plank;
-                pixels[x * size + y] = color;
+                pixels[x * size + y] = Color.Lerp(shade, baseColor, 0.6f + grain) * plank;
             }
         }
         texture.SetPixels(pixels);
@@ -409,8 +408,7 @@ internal static class Repo64Materials
                 // n is |sin| in [0, 1], and the sixth power keeps the veins thin: at n = 0.5 the
                 // vein weight is only about 0.016. The weight reaches 1 only where the sine
                 // crosses zero along the diagonal bands.
-                var color = Color.Lerp(baseColor, vein, Mathf.Pow(1f - n, 6f));
-                pixels[x * size + y] = color;
+                pixels[x * size + y] = Color.Lerp(baseColor, vein, Mathf.Pow(1f - n, 6f));
             }
         }
         texture.SetPixels(pixels);

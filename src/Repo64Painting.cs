@@ -62,14 +62,14 @@ namespace Alranix.REPO.Repo64
             Repo64Builder.Box(transform, "Canvas", new Vector3(0, 0, 0.2f), new Vector3(width, height, 0.12f), _canvasMaterial, false);
 
             // Point light tinted with the painting's palette so the wall reads as an artwork.
-            Light always = new GameObject("Glow").AddComponent<Light>();
-            always.transform.SetParent(transform, false);
-            always.transform.localPosition = new Vector3(0, 0, 1f);
-            always.type = LightType.Point;
+            Light glow = new GameObject("Glow").AddComponent<Light>();
+            glow.transform.SetParent(transform, false);
+            glow.transform.localPosition = new Vector3(0, 0, 1f);
+            glow.type = LightType.Point;
             // The glow color sits 40% of the way from the top palette color to the bottom one.
-            always.color = Color.Lerp(PaletteTop(LevelIndex), PaletteBottom(LevelIndex), 0.4f);
-            always.intensity = 1.6f;
-            always.range = 6f;
+            glow.color = Color.Lerp(PaletteTop(LevelIndex), PaletteBottom(LevelIndex), 0.4f);
+            glow.intensity = 1.6f;
+            glow.range = 6f;
 
             // Nameplate above the frame, vote count below it.
             Label(new Vector3(0, height * 0.5f + 1.15f, 0.25f), title.ToUpperInvariant(), 0.8f, labelWidth, 1.9f, new Color(1f, 0.92f, 0.6f));
