@@ -1,5 +1,5 @@
 /*
- * J8: painting images and music files beside the dll.
+ * Painting images and music files beside the dll.
  */
 using System.IO;
 using Alranix.REPO.Repo64;

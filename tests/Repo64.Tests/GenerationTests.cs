@@ -1,6 +1,6 @@
 /*
- * J3 and J4: the hub's gallery is generated in place of the game's level, and its environment set
- * up in place of the game's; any other level goes the game's way.
+ * The hub's gallery is generated in place of the game's level, and its environment set up in place
+ * of the game's; any other level goes the game's way.
  */
 using System.Collections.Generic;
 using System.Linq;

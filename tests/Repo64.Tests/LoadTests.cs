@@ -1,5 +1,5 @@
 /*
- * J1 and J9: the plugin starts as BepInEx starts it, and its config file's rules.
+ * The plugin starts as BepInEx starts it, and its config file's rules.
  */
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * J5: the hub's loading overlay, and the game's loading sounds kept silent while the hub owns the load.
+ * The hub's loading overlay, and the game's loading sounds kept silent while the hub owns the load.
  */
 using Alranix.REPO.Repo64;
 using UnityEngine;

@@ -1,5 +1,5 @@
 /*
- * J7: the crew kept in step through a Photon room. This process is one member; the test writes the
+ * The crew kept in step through a Photon room. This process is one member; the test writes the
  * other member's lines into the shared room file, as another running example would.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * J2: the hub replaces the game's pick of the next run level, and the cases where the pick stands.
+ * The hub replaces the game's pick of the next run level, and the cases where the pick stands.
  */
 using Alranix.REPO.Repo64;
 using HarmonyLib;

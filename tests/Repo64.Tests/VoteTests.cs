@@ -1,6 +1,6 @@
 /*
- * J6 and the vote's rules, and MasterVolume (J9): standing in front of a painting votes, the master
- * picks the level and the game loads it.
+ * The vote and its rules, and MasterVolume: standing in front of a painting votes, the master picks
+ * the level and the game loads it.
  */
 using System.Linq;
 using Alranix.REPO.Repo64;
